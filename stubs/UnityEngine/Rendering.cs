@@ -34,9 +34,20 @@ namespace UnityEngine
             m_triangles = new int[0][];
         }
 
-        public void SetVertices(List<Vector3> v) { m_vertices = v.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> uvs) { m_uv = uvs.ToArray(); }
-        public void SetColors(List<Color> c) { m_colors = c.ToArray(); }
+        public void SetVertices(List<Vector3> v)
+        {
+            m_vertices = v.ToArray();
+        }
+
+        public void SetUVs(int channel, List<Vector2> uvs)
+        {
+            m_uv = uvs.ToArray();
+        }
+
+        public void SetColors(List<Color> c)
+        {
+            m_colors = c.ToArray();
+        }
 
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds)
         {
@@ -82,7 +93,10 @@ namespace UnityEngine
     {
         internal readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
 
-        public void SetFloat(int id, float value) { m_floats[id] = value; }
+        public void SetFloat(int id, float value)
+        {
+            m_floats[id] = value;
+        }
 
         public float GetFloat(int id)
         {
