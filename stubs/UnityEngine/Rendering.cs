@@ -8,7 +8,6 @@ namespace UnityEngine
     public class Mesh : Object
     {
         private Vector3[] m_vertices = new Vector3[0];
-        private Vector2[] m_uv = new Vector2[0];
         private Color[] m_colors = new Color[0];
         private int[][] m_triangles = new int[0][];
 
@@ -29,7 +28,6 @@ namespace UnityEngine
         public void Clear()
         {
             m_vertices = new Vector3[0];
-            m_uv = new Vector2[0];
             m_colors = new Color[0];
             m_triangles = new int[0][];
         }
@@ -39,9 +37,9 @@ namespace UnityEngine
             m_vertices = v.ToArray();
         }
 
+        /// <summary>Nothing here reads texture coordinates back, so they are not kept.</summary>
         public void SetUVs(int channel, List<Vector2> uvs)
         {
-            m_uv = uvs.ToArray();
         }
 
         public void SetColors(List<Color> c)
