@@ -298,7 +298,7 @@ namespace MW2HeartbeatSensor
             // a steady direction.
             if (fwd.sqrMagnitude < 0.01f)
             {
-                fwd = h.forward.y > 0f ? h.up : -h.up;
+                fwd = h.forward.y > 0f ? -h.up : h.up;
                 fwd.y = 0f;
             }
             return fwd.normalized;

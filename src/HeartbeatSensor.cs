@@ -294,7 +294,7 @@ namespace MW2HeartbeatSensor
                 if (m_powerPending && Display != null) Display.SetPowered(true, false);
                 m_powerPending = false;
             }
-            SetPose(Tilt, 0f);
+            SetPose(Tilt, OpenRotZ[OpenRotZ.Length - 1]);
             SM.PlayCoreSound(FVRPooledAudioType.UIChirp, m_twistClick, Head.position);
             hand.Buzz(hand.Buzzer.Buzz_OnHoverInteractive);
         }

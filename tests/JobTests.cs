@@ -122,6 +122,10 @@ namespace MW2HeartbeatSensor.Tests
 
             // The gun points along +X: the sosig there is straight ahead on the screen.
             Assert.Equal(0f, Assert.Single(rig.Pings(false)).x, 3);
+            // Tipped up to the zenith, ahead stays where the gun pointed.
+            gun.transform.localRotation = Quaternion.Euler(-90f, 90f, 0f);
+            rig.Frame();
+            Assert.Equal(0f, Assert.Single(rig.Pings(false)).x, 3);
             Assert.False(rig.Display.Audible);
             Assert.Empty(SM.Played);
             rig.Grab(gun);

@@ -146,6 +146,8 @@ namespace MW2HeartbeatSensor.Tests
         public void NoTwistWhileShutOrDarkAndATwistCutsTheFoldShort()
         {
             var rig = new SensorRig(true);
+            // An open pose with the arm short of upright.
+            rig.Sensor.OpenRotZ[3] = 5f;
             rig.Grab(rig.Interface);
             // Half a click's turn, dropped once twisting is barred.
             rig.TurnHand(5f);
@@ -166,7 +168,7 @@ namespace MW2HeartbeatSensor.Tests
             rig.TurnHand(5f);
             Assert.Equal(15f, rig.Sensor.Tilt);
             Assert.Equal(15f, rig.Pose().x, 3);
-            Assert.Equal(0f, rig.Pose().y, 3);
+            Assert.Equal(5f, rig.Pose().y, 3);
         }
     }
 }
