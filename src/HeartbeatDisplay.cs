@@ -345,10 +345,9 @@ namespace MW2HeartbeatSensor
                 Quad(SubSweep, new Rect(Center.x - (r / aspect), Center.y, 2f * r / aspect, r), w);
             }
 
-            float pingSize = PingSize;
             // Scaled by Height / Width so the blip is square in metres: at the defaults, 0.2 ×
             // 0.0411 ≈ 8.2 mm a side.
-            float wBar = pingSize * Height / Width;
+            float wBar = PingSize * Height / Width;
 
             for (int i = 0; i < m_pings.Count; i++)
             {
@@ -362,7 +361,7 @@ namespace MW2HeartbeatSensor
                 // Alpha runs from 1 at detection to 0 at PingFadeTime, scaled by the screen's
                 // power.
                 float a = (1f - ((Time.time - p.Time) / PingFadeTime)) * m_power;
-                Quad(p.Friendly ? SubFriendly : SubEnemy, new Rect(s.x - wBar / 2f, s.y - pingSize / 2f, wBar, pingSize), new Color(1f, 1f, 1f, a));
+                Quad(p.Friendly ? SubFriendly : SubEnemy, new Rect(s.x - wBar / 2f, s.y - PingSize / 2f, wBar, PingSize), new Color(1f, 1f, 1f, a));
             }
 
             m_mesh.Clear();

@@ -257,7 +257,6 @@ namespace MW2HeartbeatSensor
         {
             if (!m_twisting) return;
 
-            Vector3 up = Vector3.up;
             Vector3 wind = m_twistHandAxis == 0 ? hand.Input.FilteredRight : m_twistHandAxis == 1 ? hand.Input.FilteredUp : hand.Input.FilteredForward;
             Vector3 cur = AcrossArm(wind);
             Vector3 prev = m_twistLast;
@@ -272,7 +271,7 @@ namespace MW2HeartbeatSensor
             }
 
             // The hand's turn about the up axis, signed against it.
-            float delta = Mathf.Atan2(Vector3.Dot(up, Vector3.Cross(prev, cur)), Vector3.Dot(prev, cur)) * Mathf.Rad2Deg;
+            float delta = Mathf.Atan2(Vector3.Dot(Vector3.up, Vector3.Cross(prev, cur)), Vector3.Dot(prev, cur)) * Mathf.Rad2Deg;
 
             // The hand's turn moves the tilt the opposite way.
             m_twistRaw -= delta;
@@ -316,9 +315,8 @@ namespace MW2HeartbeatSensor
         public bool IsInUse()
         {
             if (IsHeld) return true;
-            var mount = curMount;
             // Mounted, the sensor counts as in use while the root object is held.
-            if (mount == null) return false;
+            if (curMount == null) return false;
             var root = GetRootObject();
             return root != null && root.IsHeld;
         }
