@@ -352,8 +352,8 @@ namespace MW2HeartbeatSensor
             for (int i = 0; i < m_pings.Count; i++)
             {
                 var p = m_pings[i];
-                float ping_dist, angle;
-                Vector2 s = Project(p.Pos, out ping_dist, out angle);
+                float dist, angle;
+                Vector2 s = Project(p.Pos, out dist, out angle);
                 // A ping that the turning sensor moves outside SweepAngle is hidden but kept until
                 // it fades.
                 if (Mathf.Abs(angle) > SweepAngle) continue;
