@@ -227,7 +227,6 @@ namespace MW2HeartbeatSensor
             m_twistRaw = Tilt;
 
             var axes = new[] { hand.Input.FilteredRight, hand.Input.FilteredUp, hand.Input.FilteredForward };
-            // The hand axis lying most across the sensor's up axis.
             m_twistHandAxis = 0;
             // Picks the hand axis lying most across the sensor's up, so its projection across the
             // arm stays longest.
